@@ -149,7 +149,7 @@ namespace Derby.UI
                     break;
             }
 
-            var messageBox = MenuManager.ActivateMessageBox("Disconnected", disconnectReason, MessageBox.MessageBoxOptions.Ok);
+            var messageBox = MenuManager.ActivateMessageBox("Disconnected", disconnectReason, MessageBox.MessageBoxOptions.OkButton);
             messageBox.OnClosed += OnDisconnectMessageBoxClosed;
 
             // Reset disconnect reason to prevent the message box from coming back the next time the user visits the main menu

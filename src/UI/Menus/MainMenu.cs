@@ -1,4 +1,5 @@
 using System.Text;
+using DerbyBase;
 using DerbyBase.UI.Menus;
 using DerbyBase.UI.Menus.Multiplayer;
 using AlvoLor.Analytics;

@@ -150,6 +150,11 @@ namespace UnityEngine
             Engine.DestroyQueue.Add(obj is Component c ? c.gameObject : obj);
         }
 
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).ToArray();
+
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+
         public static void DontDestroyOnLoad(Object target)
         {
             var gameObject = target is Component c ? c.gameObject : (GameObject)target;

@@ -48,7 +48,7 @@ namespace Derby.Host
             Scenes.Register();
             SceneManager.LoadScene(NetplayManager.MainMenuScene);
             Engine.RunFrame(0f);
-            Wait(FrameTime);
+            Wait(FrameTime * 2);
         }
 
         public void Run(string command)

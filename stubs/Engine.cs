@@ -50,6 +50,7 @@ namespace UnityEngine
             PendingScene = null;
             Time.time = 0f;
             Application.HasQuit = false;
+            PlayerPrefs.Reload();
         }
 
         public static void RunFrame(float deltaTime)
@@ -319,6 +320,8 @@ namespace UnityEngine
                 return values;
             }
         }
+
+        internal static void Reload() => loadedPath = null;
 
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using AlvoLor.Gameplay;
-using AlvoLor.Networking;
 using Derby.Host;
 using Derby.UI;
 using Derby.UI.Menus;
@@ -20,10 +19,13 @@ namespace Derby.Tests
     {
         private static readonly string Assets = Application.streamingAssetsPath;
 
+        /// <summary>
+        /// What the game wrote to the console since the start.
+        /// </summary>
+        public static StringWriter Log { get; private set; }
+
         public static Game Start(bool firstVisit = false, bool tutorialDone = true, string playerName = "Ann", params string[] settings)
         {
-            typeof(MainMenuManager).GetField("hasTitleScreenBeenShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, !firstVisit);
-            typeof(MainMenu).GetField("hasShownUpdateMessage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             var folder = Path.Combine(Path.GetTempPath(), "derby-" + Guid.NewGuid());
             Application.persistentDataPath = folder;
             Application.streamingAssetsPath = Assets;
@@ -37,7 +39,20 @@ namespace Derby.Tests
 
             PlayerProfile.Main.PlayerName = playerName;
             PlayerPrefs.SetInt("tutorial_finished", tutorialDone ? 1 : 0);
-            return new Game(folder);
+            PlayerPrefs.Save();
+            return Restart(firstVisit);
+        }
+
+        /// <summary>
+        /// Starts the application again on the same save.
+        /// </summary>
+        public static Game Restart(bool firstVisit = true)
+        {
+            typeof(MainMenuManager).GetField("hasTitleScreenBeenShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, !firstVisit);
+            typeof(MainMenu).GetField("hasShownUpdateMessage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Log = new StringWriter();
+            Console.SetOut(Log);
+            return new Game(Application.persistentDataPath);
         }
 
         public static string Do(this Game game, params string[] commands)

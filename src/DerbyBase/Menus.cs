@@ -101,17 +101,20 @@ namespace DerbyBase.UI.Menus.Multiplayer
     }
 
     /// <summary>
-    /// Takes a friend's lobby ID.
+    /// Takes a friend's lobby ID. It opens over the main menu, where Escape quits, so it has a
+    /// close button.
     /// </summary>
     public abstract class JoinFriendMatchMenu : DerbyBase.UI.Menus.DerbyMenu
     {
         public InputField NetworkIdInputField;
         public Button PasteLobbyIdButton;
+        public Button CloseButton;
 
         protected override void Awake()
         {
             base.Awake();
             PasteLobbyIdButton.onClick.AddListener(OnPasteLobbyIdClicked);
+            CloseButton.onClick.AddListener(Close);
         }
 
         protected abstract void OnPasteLobbyIdClicked();

@@ -161,17 +161,21 @@ namespace Derby.Host
 
         private static T Prefab<T>(Transform container, Action<T> setup = null, string name = null) where T : Component
         {
-            var prefab = Child<T>(container, name ?? typeof(T).Name);
-            setup?.Invoke(prefab);
-            Fill(prefab);
-            return prefab;
+            var prefab = new GameObject(name ?? typeof(T).Name);
+            prefab.transform.SetParent(container);
+            var component = prefab.AddComponent<T>();
+            setup?.Invoke(component);
+            Fill(component);
+            return component;
         }
 
         private static T Child<T>(Transform parent, string name) where T : Component
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent);
-            return typeof(Transform).IsAssignableFrom(typeof(T)) ? (T)(Component)child.transform : child.AddComponent<T>();
+            var component = typeof(Transform).IsAssignableFrom(typeof(T)) ? (T)(Component)child.transform : child.AddComponent<T>();
+            Fill(component);
+            return component;
         }
 
         /// <summary>
@@ -183,7 +187,7 @@ namespace Derby.Host
             foreach (var field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
                 var type = field.FieldType;
-                if (field.GetValue(component) != null || !typeof(Object).IsAssignableFrom(type) || type.IsAbstract)
+                if (field.GetValue(component) != null || !typeof(Object).IsAssignableFrom(type) || type.IsAbstract || typeof(Menu).IsAssignableFrom(type))
                 {
                     continue;
                 }
@@ -193,7 +197,6 @@ namespace Derby.Host
                     var child = (Component)typeof(Scenes).GetMethod(nameof(Child), BindingFlags.NonPublic | BindingFlags.Static)
                         .MakeGenericMethod(type).Invoke(null, new object[] { component.transform, field.Name });
                     field.SetValue(component, child);
-                    Fill(child);
                 }
                 else
                 {

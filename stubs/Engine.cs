@@ -55,6 +55,8 @@ namespace UnityEngine
 
         public static void RunFrame(float deltaTime)
         {
+            // What was destroyed or loaded between frames is done before this one.
+            EndOfFrame();
             FrameCount++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
@@ -82,6 +84,11 @@ namespace UnityEngine
             }
 
             Input.Released.Clear();
+            EndOfFrame();
+        }
+
+        private static void EndOfFrame()
+        {
             foreach (var obj in DestroyQueue.ToList())
             {
                 DestroyNow(obj);

@@ -16,6 +16,7 @@ namespace AlvoLor.UI
         public List<Menu> MenuPrefabs = new List<Menu>();
 
         private readonly MenuWindow window = new MenuWindow();
+        private readonly List<Menu> openMenus = new List<Menu>();
 
         public static MenuWindow MainWindow => Instance != null ? Instance.window : null;
 
@@ -54,6 +55,7 @@ namespace AlvoLor.UI
 
             var menu = Instantiate(prefab, holder.transform);
             menu.enabled = isInteractive;
+            Instance.openMenus.Add(menu);
             if (addToStack)
             {
                 MainWindow.Menus.Add(menu);
@@ -79,7 +81,7 @@ namespace AlvoLor.UI
         public static void CloseAllMenus()
         {
             MainWindow.Menus.Clear();
-            foreach (var menu in Instance.GetComponentsInChildren<Menu>(true))
+            foreach (var menu in Instance.openMenus.ToList())
             {
                 menu.Close();
             }
@@ -89,6 +91,7 @@ namespace AlvoLor.UI
         {
             bool wasActive = MainWindow.ActiveMenu == menu;
             MainWindow.Menus.Remove(menu);
+            Instance.openMenus.Remove(menu);
             menu.gameObject.SetActive(false);
             Destroy(menu.transform.parent.gameObject);
             if (wasActive)

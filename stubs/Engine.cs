@@ -51,6 +51,8 @@ namespace UnityEngine
             Time.time = 0f;
             Application.HasQuit = false;
             PlayerPrefs.Reload();
+            Networking.NetworkServer.Shutdown();
+            Networking.NetworkClient.ShutdownAll();
         }
 
         public static void RunFrame(float deltaTime)

@@ -256,8 +256,16 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
+        /// <summary>
+        /// Not started on an inactive object.
+        /// </summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
+            if (!gameObject.activeInHierarchy)
+            {
+                return null;
+            }
+
             var coroutine = new Coroutine { Owner = this, Routine = routine };
             Engine.Coroutines.Add(coroutine);
             Engine.Step(coroutine);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using AlvoLor.Core;
 using AlvoLor.Gameplay;
 using Derby.Host;
 using Derby.UI;
@@ -50,6 +51,7 @@ namespace Derby.Tests
         {
             typeof(MainMenuManager).GetField("hasTitleScreenBeenShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, !firstVisit);
             typeof(MainMenu).GetField("hasShownUpdateMessage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(AlvoLorCore).GetProperty("IsShuttingDown").SetValue(null, false);
             Log = new StringWriter();
             Console.SetOut(Log);
             return new Game(Application.persistentDataPath);

@@ -106,7 +106,12 @@ namespace Derby.Host
         {
             Camera();
             MenuManager(
-                Menu<DerbyPauseMenu>(),
+                Menu<DerbyPauseMenu>(m =>
+                {
+                    m.LobbyIdBox = Child<RectTransform>(m.transform, "LobbyIdBox");
+                    m.LobbyIdText = Child<Text>(m.LobbyIdBox, "LobbyIdText");
+                    m.CopyLobbyIdButton = Child<Button>(m.LobbyIdBox, "CopyLobbyIdButton");
+                }),
                 Menu<DerbyMatchResultMenu>(m =>
                 {
                     m.ButtonsRoot = Child<RectTransform>(m.transform, "ButtonsRoot");

@@ -3,7 +3,6 @@ using AlvoLor.Gameplay;
 using AlvoLor.Networking;
 using Derby.UI;
 using Derby.UI.Menus;
-using DerbyBase;
 using UnityEngine;
 using Xunit;
 

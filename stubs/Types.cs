@@ -29,12 +29,6 @@ namespace UnityEngine
     {
         public float x;
         public float y;
-
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
     }
 
     public struct Vector3
@@ -69,15 +63,7 @@ namespace UnityEngine
     {
         public float r, g, b, a;
 
-        public Color(float r, float g, float b, float a = 1f)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public static Color white => new Color(1f, 1f, 1f);
+        public static Color white => new Color { r = 1f, g = 1f, b = 1f, a = 1f };
     }
 
     public class Sprite : Object
@@ -98,22 +84,7 @@ namespace UnityEngine
         /// <summary>
         /// The first enabled camera of an active object.
         /// </summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (var gameObject in Engine.Objects)
-                {
-                    var camera = gameObject.GetComponent<Camera>();
-                    if (camera != null && camera.enabled && gameObject.activeInHierarchy)
-                    {
-                        return camera;
-                    }
-                }
-
-                return null;
-            }
-        }
+        public static Camera main => System.Linq.Enumerable.FirstOrDefault(FindObjectsOfType<Camera>(), c => c.enabled);
     }
 
     public class AnimationState

@@ -33,17 +33,11 @@ namespace Derby.Tests
         }
 
         [Fact]
-        public void PracticeMatchPauseMenuHasNoLobbyId()
-        {
-            var game = TestGame.Start();
-            Assert.Contains("== DerbyPauseMenu ==\n  [PauseButton]", game.Do("click PracticeButton", ToLevel[0], ToLevel[1], ToLevel[2], "click PauseButton"));
-        }
-
-        [Fact]
         public void RoundsEndWithTheScoreBoardAndTheMatchReturnsToTheLobby()
         {
             var game = TestGame.Start();
-            game.Do("click PracticeButton", ToLevel[0], ToLevel[1], ToLevel[2], "wait 20");
+            Assert.Contains("== DerbyPauseMenu ==\n  [PauseButton]", game.Do("click PracticeButton", ToLevel[0], ToLevel[1], ToLevel[2], "click PauseButton"));
+            game.Do("key Escape", "wait 20");
 
             Assert.Equal("== DerbyMatchResultMenu ==\n  You finished #" + GameState.Instance.GetRankingPosition(GameState.Instance.LocalPlayerState) + "\n  [PauseButton]\n--\n", game.Screen());
             Assert.Contains("Ad not shown", TestGame.Log.ToString());

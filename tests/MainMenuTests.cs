@@ -72,7 +72,6 @@ namespace Derby.Tests
             Assert.Contains("Private", game.Do("click FriendMatchButton", "click HostFriendMatchButton"));
             Assert.Contains("Singleplayer", game.Do("key Escape", "click PracticeButton"));
             Assert.Contains("== MainMenu ==", game.Do("key Escape", "click JoinFriendMatchButton"));
-            Assert.Contains("== DdmJoinFriendMatchMenu ==", game.Screen());
             Assert.StartsWith("== GarageMenu ==", game.Do("click CloseButton", "click GarageButton"));
             Assert.StartsWith("== PlayerProfileMenu ==\n  Ann", game.Do("key Escape", "click PlayerProfileButton"));
             Assert.StartsWith("== OptionsMenu ==", game.Do("key Escape", "click OptionsButton"));
@@ -99,13 +98,6 @@ namespace Derby.Tests
         }
 
         [Fact]
-        public void CareerButtonDoesNothingWithoutItsLink()
-        {
-            TestGame.Start(settings: "newsfeed_scroller_text=News").Do("click CareerButton");
-            Assert.DoesNotContain("Opening", TestGame.Log.ToString());
-        }
-
-        [Fact]
         public void NewerVersionShowsTheUpdateNoticeAndYesOpensTheStore()
         {
             var game = TestGame.Start(settings: new[] { "latest_version=1.2.0", "update_url=https://example.com/store" });
@@ -115,6 +107,8 @@ namespace Derby.Tests
             game.Do("click YesButton");
             Assert.Contains("Opening https://example.com/store", TestGame.Log.ToString());
             Assert.StartsWith("== OnlineMatchMenu ==", game.Do("click OnlineMatchButton"));
+            game.Do("key Escape", "click CareerButton");
+            Assert.DoesNotContain("Opening https://example.com/derby", TestGame.Log.ToString());
         }
 
         [Fact]

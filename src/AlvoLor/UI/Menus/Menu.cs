@@ -92,7 +92,7 @@ namespace AlvoLor.UI.Menus
         public Button OkButton;
         public Button YesButton;
         public Button NoButton;
-        public Vector2 MaxSize = new Vector2(800f, 600f);
+        public Vector2 MaxSize;
 
         public event Action OnOkClicked;
         public event Action OnYesClicked;

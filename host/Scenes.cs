@@ -174,11 +174,13 @@ namespace Derby.Host
             return component;
         }
 
-        private static T Child<T>(Transform parent, string name) where T : Component
+        private static T Child<T>(Transform parent, string name) where T : Component => (T)Child(parent, name, typeof(T));
+
+        private static Component Child(Transform parent, string name, Type type)
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent);
-            var component = typeof(Transform).IsAssignableFrom(typeof(T)) ? (T)(Component)child.transform : child.AddComponent<T>();
+            var component = typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
             Fill(component);
             return component;
         }
@@ -199,9 +201,7 @@ namespace Derby.Host
 
                 if (typeof(Component).IsAssignableFrom(type))
                 {
-                    var child = (Component)typeof(Scenes).GetMethod(nameof(Child), BindingFlags.NonPublic | BindingFlags.Static)
-                        .MakeGenericMethod(type).Invoke(null, new object[] { component.transform, field.Name });
-                    field.SetValue(component, child);
+                    field.SetValue(component, Child(component.transform, field.Name, type));
                 }
                 else
                 {

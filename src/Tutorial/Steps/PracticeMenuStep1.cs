@@ -2,7 +2,7 @@ using DerbyBase.Tutorial;
 using DerbyBase.Tutorial.Steps;
 using DerbyBase.UI.Menus.Multiplayer;
 using AlvoLor.UI.Menus;
-using Type = DerbyBase.UI.Menus.Multiplayer.HostMenu.HostMode;
+using HostMode = DerbyBase.UI.Menus.Multiplayer.HostMenu.HostMode;
 
 namespace Derby.Tutorial.Steps
 {
@@ -22,7 +22,7 @@ namespace Derby.Tutorial.Steps
             var hostMenu = GetMenu<HostMenu>();
             // Forced to practice before the popup appears so the host menu is in practice mode
             // when the start button is pressed.
-            hostMenu.Mode = Type.Practice;
+            hostMenu.Mode = HostMode.Practice;
 
             var messageBox = ShowMessage();
             messageBox.SetOptions(MessageBox.MessageBoxOptions.None);

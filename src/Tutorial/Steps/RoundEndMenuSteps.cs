@@ -21,8 +21,8 @@ namespace Derby.Tutorial.Steps
             var localPlayerState = gameState.LocalPlayerState;
             var rankingPosition = gameState.GetRankingPosition(localPlayerState);
             // Any ranking below first place skips this popup and moves straight to the next step.
-            var winWindowJammed = rankingPosition > 1;
-            if (winWindowJammed)
+            var isBelowFirstPlace = rankingPosition > 1;
+            if (isBelowFirstPlace)
             {
                 GoToNextStep();
             }
@@ -48,12 +48,12 @@ namespace Derby.Tutorial.Steps
 
         public override void OnEnteredContext()
         {
-            var match = GetMenu<DerbyMatchResultMenu>();
+            var resultMenu = GetMenu<DerbyMatchResultMenu>();
 
             var messageBox = ShowMessage();
             messageBox.OnOkClicked += GoToNextStep;
             // Highlights the level progression box for as long as the popup is open.
-            TutorialManager.PointToObject(match.LevelProgressionBox, messageBox.ContentRoot);
+            TutorialManager.PointToObject(resultMenu.LevelProgressionBox, messageBox.ContentRoot);
         }
     }
 
@@ -67,13 +67,13 @@ namespace Derby.Tutorial.Steps
 
         public override void OnEnteredContext()
         {
-            var match = GetMenu<DerbyMatchResultMenu>();
+            var resultMenu = GetMenu<DerbyMatchResultMenu>();
 
             var messageBox = ShowMessage();
             // Pressing OK does more than advance, because the result menu has to move on to the
             // score view.
             messageBox.OnOkClicked += OnOkButtonClicked;
-            TutorialManager.PointToObject(match.ChallengesBox, messageBox.ContentRoot);
+            TutorialManager.PointToObject(resultMenu.ChallengesBox, messageBox.ContentRoot);
         }
 
         void OnOkButtonClicked()
@@ -82,11 +82,11 @@ namespace Derby.Tutorial.Steps
             // view.
             GoToNextStep();
 
-            var match = GetMenu<DerbyMatchResultMenu>();
+            var resultMenu = GetMenu<DerbyMatchResultMenu>();
             // ForceDone runs before ShowScoreMenu, so the result screen is marked finished before
             // the score menu opens.
-            match.ForceDone();
-            match.ShowScoreMenu();
+            resultMenu.ForceDone();
+            resultMenu.ShowScoreMenu();
         }
     }
 
@@ -104,12 +104,12 @@ namespace Derby.Tutorial.Steps
 
         public override void OnEnteredContext()
         {
-            var match = GetMenu<DerbyBase.Gameplay.GameModes.Deathmatch.Menus.DeathmatchResultMenu>();
+            var resultMenu = GetMenu<DerbyBase.Gameplay.GameModes.Deathmatch.Menus.DeathmatchResultMenu>();
 
             var messageBox = ShowMessage();
             messageBox.OnOkClicked += GoToNextStep;
             // Highlights the main box of the deathmatch result menu.
-            TutorialManager.PointToObject(match.MainBox, messageBox.ContentRoot);
+            TutorialManager.PointToObject(resultMenu.MainBox, messageBox.ContentRoot);
         }
     }
 
@@ -138,9 +138,9 @@ namespace Derby.Tutorial.Steps
 
         public override void OnEnteredContext()
         {
-            var match = GetMenu<DerbyBase.Gameplay.GameModes.Deathmatch.Menus.DeathmatchResultMenu>();
+            var resultMenu = GetMenu<DerbyBase.Gameplay.GameModes.Deathmatch.Menus.DeathmatchResultMenu>();
             // The cast throws if the result menu's RoundEndMenu is not a DerbyMatchResultMenu.
-            var roundEnd = (DerbyMatchResultMenu)match.RoundEndMenu;
+            var roundEnd = (DerbyMatchResultMenu)resultMenu.RoundEndMenu;
             var quitButton = roundEnd.QuitButton;
 
             var messageBox = ShowMessage();

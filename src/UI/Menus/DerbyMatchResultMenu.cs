@@ -295,9 +295,9 @@ namespace Derby.UI.Menus
 
             // During a focus change the new state is passed in because activeInHierarchy may not
             // have been updated yet; otherwise the current active state decides.
-            bool isScoreMenu = isChangingState ? newIsEnabled : this.gameObject.activeInHierarchy;
-            this.ArrowLeft.gameObject.SetActive(isScoreMenu);
-            this.ArrowRight.gameObject.SetActive(!isScoreMenu);
+            bool isResultShown = isChangingState ? newIsEnabled : this.gameObject.activeInHierarchy;
+            this.ArrowLeft.gameObject.SetActive(isResultShown);
+            this.ArrowRight.gameObject.SetActive(!isResultShown);
         }
 
         #endregion

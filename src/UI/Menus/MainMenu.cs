@@ -160,7 +160,7 @@ namespace Derby.UI.Menus
         {
             // The ticker pauses 2 s at each end: scroll, pause at the end, jump back to the start,
             // pause, scroll again.
-            bool isStayingAtBeginningPosition = this.currentScrollStayTime > 0f;
+            bool wasStaying = this.currentScrollStayTime > 0f;
             if ((this.currentScrollStayTime -= Time.deltaTime) > 0f)
                 return;
 
@@ -171,7 +171,7 @@ namespace Derby.UI.Menus
 
             // Still at the end after a full pause there, so it resets to the start and waits
             // again.
-            if (isStayingAtBeginningPosition && isAtEndPosition)
+            if (wasStaying && isAtEndPosition)
             {
                 this.NewsfeedScrollRect.horizontalNormalizedPosition = 0f;
                 this.currentScrollStayTime = ScrollStayTime;
@@ -274,7 +274,7 @@ namespace Derby.UI.Menus
 
             if (areRemoved)
             {
-                var messageBox = MenuManager.ActivateMessageBox("Purchase completed",
+                MenuManager.ActivateMessageBox("Purchase completed",
                     "All ads have been <color=orange>removed</color>.\nThanks for your support!", MessageBox.MessageBoxOptions.OkButton);
             }
         }
@@ -285,7 +285,7 @@ namespace Derby.UI.Menus
             // OnAreAdsRemovedChanged.
             if (product == this.TestProduct)
             {
-                var messageBox = MenuManager.ActivateMessageBox("IAP successful", "Test purchase successful.", MessageBox.MessageBoxOptions.OkButton);
+                MenuManager.ActivateMessageBox("IAP successful", "Test purchase successful.", MessageBox.MessageBoxOptions.OkButton);
             }
         }
 
@@ -293,7 +293,7 @@ namespace Derby.UI.Menus
         {
             if (product == this.TestProduct)
             {
-                var messageBox = MenuManager.ActivateMessageBox("IAP failed", "Test purchase failed.", MessageBox.MessageBoxOptions.OkButton);
+                MenuManager.ActivateMessageBox("IAP failed", "Test purchase failed.", MessageBox.MessageBoxOptions.OkButton);
             }
         }
 

@@ -95,7 +95,7 @@ namespace DerbyBase.Progression.Challenges
     /// </summary>
     public static class PlaystreakChallenge
     {
-        private const int StreakLength = 3;
+        public const int StreakLength = 3;
 
         public static int ConsecutiveMatches => PlayerPrefs.GetInt("consecutive_matches");
 

@@ -17,7 +17,7 @@ namespace Derby.UI.Menus
 
             // Shows the match about to be played, out of 3. For example, 1 consecutive match shows
             // "Playstreak 2/3".
-            ConsecutiveMatchText.text = string.Format("Playstreak {0}/{1}", PlaystreakChallenge.ConsecutiveMatches + 1, 3);
+            ConsecutiveMatchText.text = string.Format("Playstreak {0}/{1}", PlaystreakChallenge.ConsecutiveMatches + 1, PlaystreakChallenge.StreakLength);
         }
 
         private static void OnGarageButtonClicked()

@@ -130,6 +130,7 @@ namespace DerbyBase.Gameplay.GameModes.Derby
             GameState.Instance.Players.ForEach(p => p.Score = 0);
             GameState.Instance.ReturnToLobbyTime = -1f;
             roundEndTime = Time.time + Rules.RoundTime;
+            nextHitTime = Time.time + 1f;
             isRoundRunning = true;
         }
 
